@@ -1,0 +1,12 @@
+namespace Fennotor.Integration.KvalitetsKontroll
+{
+    /// <summary>
+    /// The handler returns SyncProjects as its Type, so these values must stay stable.
+    /// </summary>
+    public enum RegistryTypes : int
+    {
+        SyncProjects = 1,               // Prosjekt
+        SyncEmployees = 2,              // Ansatt
+        SyncDeviations = 3,             // Avvik
+    };
+}

@@ -179,14 +179,14 @@ namespace Fennotor.Integration.KvalitetsKontroll
                 // not finalized.
                 try 
                 {
-                    syncObject = Activator.CreateInstance(Type.GetTypeFromProgID("uniSyncLib.uniSync"));
+                    syncObject = Activator.CreateInstance(System.Type.GetTypeFromProgID("uniSyncLib.uniSync"));
                 }
                 catch
                 {
                     OnMessage("Trouble creating insteance of uniSyncLib.uniSync");
                     return;
                 }
-                syncObject = Activator.CreateInstance(Type.GetTypeFromProgID("uniSyncLib.uniSync"));
+                syncObject = Activator.CreateInstance(System.Type.GetTypeFromProgID("uniSyncLib.uniSync"));
                 if (syncObject.Setup(sm.Connection.US))
                 {
                     // Takes a fresh tracking id from the "Ordre_Tracking" series, where -1 means
@@ -270,7 +270,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
         {
             // This is read outside the try, so a failure here propagates to DoSync and fails the
             // run.
-            string orderWithDeviationName = DataBase.GetConnectionInfo().OrderWithDeviationName;
+            bool orderWithDeviationName = DataBase.GetConnectionInfo().OrderWithDeviationName;
 
             try
             {

@@ -19,7 +19,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                 BasicHttpsBinding myBinding = new BasicHttpsBinding();
                 // Raised far above the binding default so large SOAP replies are not rejected.
                 myBinding.MaxReceivedMessageSize = 1000000000;
-                EndpointAddress myEndpoint = new EndpointAddress("https://ks.kvalitetskontroll.no/ws/uni?wsdl");
+                EndpointAddress myEndpoint = new EndpointAddress(Environment.GetEnvironmentVariable("KK_SERVICE_URL") ?? "https://ks.kvalitetskontroll.no/ws/uni?wsdl");
 
                 Service = new TestServiceRef.serveruniPortTypeClient(myBinding, myEndpoint);
             }

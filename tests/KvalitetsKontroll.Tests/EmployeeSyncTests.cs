@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Linq;
+using Fennotor.Integration.KvalitetsKontroll;
+using Fennotor.Sync;
+using Xunit;
+
+namespace KvalitetsKontroll.Tests
+{
+    public class EmployeeSyncTests
+    {
+        private static void Employee(int number, string name, DateTime lastEdit)
+        {
+            Stand.Sql("INSERT INTO c.c_Name VALUES (@1, @2)", number, name);
+            Stand.Sql("INSERT INTO c.tl_Employee VALUES (@1, @1, @2)", number, lastEdit);
+        }
+
+        private static XElement Sent(int number)
+        {
+            string xml = Stand.Stored("employees", number);
+            return xml == null ? null : XElement.Parse(xml.TrimStart('\uFEFF'));
+        }
+
+        [Fact]
+        public void SendsEachEditedEmployeeWithContactDetails()
+        {
+            Stand.Reset();
+            Employee(101, "Ola Per Hansen Nordmann", new DateTime(2026, 3, 1, 10, 0, 0));
+            Stand.Sql("INSERT INTO c.c_Phone VALUES (101, '22334455', 1, 150101), (101, '99887766', 1, 150102)");
+            Stand.Sql("INSERT INTO c.c_Email VALUES (101, 'ola@example.no', 1)");
+            Stand.Sql("INSERT INTO c.c_Address VALUES (101, 'Gata 1', 'Oslo', '0150', 1)");
+
+            SyncRegisterResult result = Stand.Run(KKSyncHandlerTypes.Employes, new List<string>());
+
+            Assert.Equal(SyncHandlerStatus.Ok, result.Status);
+            Assert.Equal(new DateTime(2026, 3, 1, 10, 0, 0), result.LastChange);
+            XElement sent = Sent(101);
+            Assert.Equal("Ola Per", (string)sent.Element("firstName"));
+            Assert.Equal("Nordmann", (string)sent.Element("lastName"));
+            Assert.Equal("22334455", (string)sent.Element("phoneNo"));
+            Assert.Equal("99887766", (string)sent.Element("mobileNo"));
+            Assert.Equal("ola@example.no", (string)sent.Element("email"));
+            Assert.Equal("Gata 1", (string)sent.Element("address"));
+            Assert.Equal("0150", (string)sent.Element("zipcode"));
+            Assert.Equal("Oslo", (string)sent.Element("city"));
+        }
+
+        [Fact]
+        public void SendsOnlyActiveEmployeesEditedAfterLastChangeAndKeepsTheNewestEdit()
+        {
+            Stand.Reset();
+            Employee(1, "Old Edit", new DateTime(2026, 1, 1));
+            Employee(2, "New Edit", new DateTime(2026, 2, 1));
+            Employee(3, "Quit Employee", new DateTime(2026, 2, 2));
+            Stand.Sql("INSERT INTO y.LN_EmployeeDetails VALUES (3, 1)");
+
+            SyncRegisterResult result = Stand.Run(KKSyncHandlerTypes.Employes, new List<string>(), new DateTime(2026, 1, 15));
+            Assert.Null(Sent(1));
+            Assert.NotNull(Sent(2));
+            Assert.Null(Sent(3));
+            Assert.Equal(new DateTime(2026, 2, 1), result.LastChange);
+
+            // Nothing newer: the watermark stays where it was.
+            result = Stand.Run(KKSyncHandlerTypes.Employes, new List<string>(), new DateTime(2026, 3, 1));
+            Assert.Equal(new DateTime(2026, 3, 1), result.LastChange);
+        }
+
+        [Fact]
+        public void SplitsTwoWordAndOneWordNames()
+        {
+            Stand.Reset();
+            Employee(1, "Kari Nordmann", new DateTime(2026, 1, 1));
+            Employee(2, "Cher", new DateTime(2026, 1, 1));
+
+            Stand.Run(KKSyncHandlerTypes.Employes, new List<string>());
+
+            Assert.Equal("Kari", (string)Sent(1).Element("firstName"));
+            Assert.Equal("Nordmann", (string)Sent(1).Element("lastName"));
+            Assert.Equal("Cher", (string)Sent(2).Element("firstName"));
+            Assert.Equal("", (string)Sent(2).Element("lastName"));
+        }
+
+        [Fact]
+        public void AFalseAnswerFailsTheRunAndKeepsTheWatermark()
+        {
+            Stand.Reset(password: "wrong");
+            Employee(1, "Kari Nordmann", new DateTime(2026, 2, 1));
+            var messages = new List<string>();
+
+            SyncRegisterResult result = Stand.Run(KKSyncHandlerTypes.Employes, messages, new DateTime(2026, 1, 1));
+
+            Assert.Equal(SyncHandlerStatus.Failed, result.Status);
+            Assert.Contains("Employee 1 was not synced : False: wrong username or password", result.StatusDescription);
+            Assert.Equal(new DateTime(2026, 1, 1), result.LastChange);
+            Assert.Null(Sent(1));
+        }
+    }
+}

@@ -34,10 +34,13 @@ if [ -n "${fresh:-}" ]; then
 fi
 
 if [ ! -f "$run/cert.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -keyout "$run/key.pem" -out "$run/cert.pem" \
+  # A subject of its own, so that Mono's store doesn't take it for an earlier one.
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=KK stand-in $(date +%s%N)/CN=localhost" \
+    -keyout "$run/key.pem" -out "$run/cert.pem" \
     -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" -addext "basicConstraints=critical,CA:TRUE" 2>/dev/null
-  cert-sync --user "$run/cert.pem" >/dev/null
 fi
+# cert-sync makes the given list the user's whole trust list: this run's certificate is the one trusted.
+cert-sync --user "$run/cert.pem" >/dev/null
 if ! (exec 3<>"/dev/tcp/127.0.0.1/$kkport") 2>/dev/null; then
   dotnet build "$here/KKService" -o "$run/kkservice" -v q -nologo >"$run/kkservice-build.log"
   nohup dotnet "$run/kkservice/KKService.dll" --urls "https://localhost:$kkport" --state "$run/kk" \

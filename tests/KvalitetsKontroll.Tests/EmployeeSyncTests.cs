@@ -15,12 +15,6 @@ namespace KvalitetsKontroll.Tests
             Stand.Sql("INSERT INTO c.tl_Employee VALUES (@1, @1, @2)", number, lastEdit);
         }
 
-        private static XElement Sent(int number)
-        {
-            string xml = Stand.Stored("employees", number);
-            return xml == null ? null : XElement.Parse(xml.TrimStart('\uFEFF'));
-        }
-
         [Fact]
         public void SendsEachEditedEmployeeWithContactDetails()
         {
@@ -34,7 +28,7 @@ namespace KvalitetsKontroll.Tests
 
             Assert.Equal(SyncHandlerStatus.Ok, result.Status);
             Assert.Equal(new DateTime(2026, 3, 1, 10, 0, 0), result.LastChange);
-            XElement sent = Sent(101);
+            XElement sent = Stand.Stored("employees", 101);
             Assert.Equal("Ola Per", (string)sent.Element("firstName"));
             Assert.Equal("Nordmann", (string)sent.Element("lastName"));
             Assert.Equal("22334455", (string)sent.Element("phoneNo"));
@@ -55,9 +49,9 @@ namespace KvalitetsKontroll.Tests
             Stand.Sql("INSERT INTO y.LN_EmployeeDetails VALUES (3, 1)");
 
             SyncRegisterResult result = Stand.Run(KKSyncHandlerTypes.Employes, new List<string>(), new DateTime(2026, 1, 15));
-            Assert.Null(Sent(1));
-            Assert.NotNull(Sent(2));
-            Assert.Null(Sent(3));
+            Assert.Null(Stand.Stored("employees", 1));
+            Assert.NotNull(Stand.Stored("employees", 2));
+            Assert.Null(Stand.Stored("employees", 3));
             Assert.Equal(new DateTime(2026, 2, 1), result.LastChange);
 
             // Nothing newer: the watermark stays where it was.
@@ -74,10 +68,10 @@ namespace KvalitetsKontroll.Tests
 
             Stand.Run(KKSyncHandlerTypes.Employes, new List<string>());
 
-            Assert.Equal("Kari", (string)Sent(1).Element("firstName"));
-            Assert.Equal("Nordmann", (string)Sent(1).Element("lastName"));
-            Assert.Equal("Cher", (string)Sent(2).Element("firstName"));
-            Assert.Equal("", (string)Sent(2).Element("lastName"));
+            Assert.Equal("Kari", (string)Stand.Stored("employees", 1).Element("firstName"));
+            Assert.Equal("Nordmann", (string)Stand.Stored("employees", 1).Element("lastName"));
+            Assert.Equal("Cher", (string)Stand.Stored("employees", 2).Element("firstName"));
+            Assert.Equal("", (string)Stand.Stored("employees", 2).Element("lastName"));
         }
 
         [Fact]
@@ -92,7 +86,7 @@ namespace KvalitetsKontroll.Tests
             Assert.Equal(SyncHandlerStatus.Failed, result.Status);
             Assert.Contains("Employee 1 was not synced : False: wrong username or password", result.StatusDescription);
             Assert.Equal(new DateTime(2026, 1, 1), result.LastChange);
-            Assert.Null(Sent(1));
+            Assert.Null(Stand.Stored("employees", 1));
         }
     }
 }

@@ -12,12 +12,6 @@ namespace KvalitetsKontroll.Tests
     {
         private static readonly DateTime Edited = new DateTime(2026, 3, 1);
 
-        private static XElement Sent(int number)
-        {
-            string xml = Stand.Stored("projects", number);
-            return xml == null ? null : XElement.Parse(xml.TrimStart('\uFEFF'));
-        }
-
         private static DateTime SyncDate(int project)
         {
             return Stand.Connection.GetSQL<DateTime>("SELECT SyncDate FROM t.KvalitetsKontrollProjectLink WHERE ProjectRef = @1", project);
@@ -33,7 +27,7 @@ namespace KvalitetsKontroll.Tests
 
             Assert.Equal(SyncHandlerStatus.Success, result.Status);
             Assert.Equal(new DateTime(1999, 1, 1), result.LastChange);
-            XElement sent = Sent(500);
+            XElement sent = Stand.Stored("projects", 500);
             Assert.Equal("500", (string)sent.Element("extId"));
             Assert.Equal("Nybygg", (string)sent.Element("navn"));
             Assert.Equal("Beskrivelse", (string)sent.Element("beskrivelse"));
@@ -52,9 +46,9 @@ namespace KvalitetsKontroll.Tests
 
             Stand.Run(KKSyncHandlerTypes.Project, new List<string>(), new DateTime(2026, 6, 1));
 
-            Assert.Null(Sent(1));
+            Assert.Null(Stand.Stored("projects", 1));
             Assert.Equal(Edited, SyncDate(1));
-            Assert.NotNull(Sent(2));
+            Assert.NotNull(Stand.Stored("projects", 2));
         }
 
         [Fact]
@@ -65,8 +59,8 @@ namespace KvalitetsKontroll.Tests
 
             Stand.Run(KKSyncHandlerTypes.Project, new List<string>());
 
-            Assert.Equal("7 Ferdig", (string)Sent(7).Element("navn"));
-            Assert.Equal("1", (string)Sent(7).Element("arkivert"));
+            Assert.Equal("7 Ferdig", (string)Stand.Stored("projects", 7).Element("navn"));
+            Assert.Equal("1", (string)Stand.Stored("projects", 7).Element("arkivert"));
         }
 
         [Fact]
@@ -82,8 +76,8 @@ namespace KvalitetsKontroll.Tests
             Assert.Equal(SyncHandlerStatus.Error, result.Status);
             Assert.Contains("was not synced : False: wrong username or password", result.StatusDescription);
             Assert.Single(messages, m => m.StartsWith("Processing project "));
-            Assert.Null(Sent(1));
-            Assert.Null(Sent(2));
+            Assert.Null(Stand.Stored("projects", 1));
+            Assert.Null(Stand.Stored("projects", 2));
             Assert.Equal(Edited.AddDays(-1), SyncDate(1));
             Assert.Equal(Edited.AddDays(-1), SyncDate(2));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Linq;
 using Fennotor.Integration.KvalitetsKontroll;
 using Fennotor.Interop.UniV3.UserConnections;
 using Fennotor.Sync;
@@ -59,10 +60,10 @@ namespace KvalitetsKontroll.Tests
         }
 
         /// <summary>What the KK service stored in folder (employees, projects, deviations, received), or null.</summary>
-        public static string Stored(string folder, object id)
+        public static XElement Stored(string folder, object id)
         {
             string file = Path.Combine(State, folder, id + ".xml");
-            return File.Exists(file) ? File.ReadAllText(file) : null;
+            return File.Exists(file) ? XElement.Parse(File.ReadAllText(file).TrimStart('\uFEFF')) : null;
         }
     }
 }

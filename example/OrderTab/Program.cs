@@ -19,7 +19,10 @@ internal static class Program
         IntPtr handle = tab.ActivateForDx();
         tab.SetCurrent(project);
 
+        // The screen sizes the tab after embedding it.
         var window = (Window)HwndSource.FromHwnd(handle).RootVisual;
+        window.Width = 900;
+        window.Height = 600;
         window.Closed += (s, e) => Dispatcher.ExitAllFrames();
         Dispatcher.Run();
 

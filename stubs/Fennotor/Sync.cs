@@ -120,24 +120,16 @@ namespace Fennotor.Sync
 
     public class SyncProgress
     {
+        private readonly string text;
+
         public SyncProgress(int step, int steps, int record, int records, string text)
         {
-            Step = step;
-            Steps = steps;
-            Record = record;
-            Records = records;
-            Text = text;
+            this.text = record + "/" + records + " " + text;
         }
-
-        public int Step { get; private set; }
-        public int Steps { get; private set; }
-        public int Record { get; private set; }
-        public int Records { get; private set; }
-        public string Text { get; private set; }
 
         public override string ToString()
         {
-            return Record + "/" + Records + " " + Text;
+            return text;
         }
     }
 

@@ -132,9 +132,10 @@ namespace Fennotor.Interop.UniV3.UserConnections
         internal static string Translate(string sql)
         {
             // DECLARE @T table; UPDATE TOP (1) X SET .. OUTPUT inserted.C INTO @T WHERE ..; SELECT C FROM @T;
+            // SQL Server takes the row with the lowest key (clustered order), so the subquery orders by C.
             sql = Regex.Replace(sql,
                 @"DECLARE\s+@\w+\s+table\s*\([^)]*\)\s*;\s*UPDATE\s+TOP\s*\(\s*1\s*\)\s+(\S+)\s+SET\s+(.*?)\s+OUTPUT\s+inserted\.(\w+)\s+INTO\s+@\w+\s+WHERE\s+(.*?);\s*SELECT\s+\w+\s+FROM\s+@\w+\s*;",
-                m => string.Format("UPDATE {0} SET {1} WHERE ctid IN (SELECT ctid FROM {0} WHERE {3} LIMIT 1) RETURNING {2}",
+                m => string.Format("UPDATE {0} SET {1} WHERE ctid IN (SELECT ctid FROM {0} WHERE {3} ORDER BY {2} LIMIT 1) RETURNING {2}",
                     m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value, m.Groups[4].Value),
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
             sql = Regex.Replace(sql, @"\b(\w+)\.\.(\w)", "$1.$2");

@@ -143,7 +143,7 @@ namespace KvalitetsKontroll.Tests
             Stand.Project(2, "Ingen", Edited, Edited, handling: 0);
             Stand.Project(3, "Ny ordre", Edited, Edited, handling: 2, customer: 7);
             Stand.Sql("INSERT INTO t.KvalitetsKontrollDeviations (DeviationRef, ProjectRef, OrderRef, CustomerRef, TrackingID, Status, DeviationNumber) " +
-                      "VALUES (10, 1, 0, 0, 0, 0, 1), (20, 2, 0, 0, 0, 0, 2), (30, 3, 0, 0, 0, 1, 3), (40, 3, 0, 0, 0, 0, 4)");
+                      "VALUES (40, 3, 0, 0, 0, 0, 4), (30, 3, 0, 0, 0, 1, 3), (20, 2, 0, 0, 0, 0, 2), (10, 1, 0, 0, 0, 0, 1)");
             var db = new KKDbManager();
 
             Assert.Equal(10, db.GetNextUnhandledDeviation(0));

@@ -71,7 +71,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                 {
                     Status = SHS,
                     StatusDescription = StatusDescription,
-                    RecordResults = results,
+                    RecordResults = SyncResults,
                     LastChange = BiggestDT
                 };
             }
@@ -97,8 +97,9 @@ namespace Fennotor.Integration.KvalitetsKontroll
         }
 
         /// <summary>
-        /// Sends each employee whose LastEdit is after lastEditBar. The first failure stops the
-        /// loop, and the newest edit time among employees sent before it is returned.
+        /// Sends each employee whose LastEdit is after lastEditBar and returns the newest edit time
+        /// sent. The first failure stops the loop and returns lastEditBar, so the employees not yet
+        /// sent go in the next run.
         /// </summary>
         private DateTime ProcessEachEmployee(KKSyncManager sm, DateTime lastEditBar)
         {
@@ -178,6 +179,8 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     SHS = SyncHandlerStatus.Failed;
                     StatusDescription = e.ToString();
                     result.Status = SyncHandlerStatus.Failed;
+                    SyncResults.Add(result);
+                    biggest = lastEditBar;
                     break;
                 }
                 SyncResults.Add(result);

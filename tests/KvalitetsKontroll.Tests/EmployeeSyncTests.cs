@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml.Linq;
 using Fennotor.Integration.KvalitetsKontroll;
 using Fennotor.Sync;
@@ -87,6 +88,25 @@ namespace KvalitetsKontroll.Tests
             Assert.Contains("Employee 1 was not synced : False: wrong username or password", result.StatusDescription);
             Assert.Equal(new DateTime(2026, 1, 1), result.LastChange);
             Assert.Null(Stand.Stored("employees", 1));
+        }
+
+        [Fact]
+        public void AFailurePartwayKeepsTheWatermarkBelowTheUnsentEmployees()
+        {
+            Stand.Reset();
+            Employee(1, "Kari Nordmann", new DateTime(2026, 2, 5));
+            Employee(2, "Ola Nordmann", new DateTime(2026, 2, 10));
+            // The KK service can't store employee 1: its file's place is taken by a folder.
+            string blocked = Directory.CreateDirectory(Path.Combine(Stand.State, "employees", "1.xml")).FullName;
+
+            SyncRegisterResult result = Stand.Run(KKSyncHandlerTypes.Employes, new List<string>(), new DateTime(2026, 1, 1));
+            Assert.Equal(SyncHandlerStatus.Failed, result.Status);
+            Assert.NotNull(Stand.Stored("employees", 2)); // the newer one went first
+
+            Directory.Delete(blocked);
+            result = Stand.Run(KKSyncHandlerTypes.Employes, new List<string>(), result.LastChange);
+            Assert.Equal(SyncHandlerStatus.Ok, result.Status);
+            Assert.Equal("Kari", (string)Stand.Stored("employees", 1).Element("firstName"));
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     {
                                 Status = SHS,
                                 StatusDescription = StatusDescription,
-                                RecordResults = results,
+                                RecordResults = SyncResults,
                     };
                 }
                 catch (Exception e)
@@ -204,10 +204,10 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     // becomes "Avvik 12, Lekkasje".
                     string title = model.avvikTittel.Trim() == string.Empty ? "Ingen tittel angitt" : "Avvik " + model.AvviksNr + ", " + model.avvikTittel;
                     title = title.Split('\n', '\r').FirstOrDefault();
-                    // Titles over 150 characters are cut; a 200-character title keeps 149.
+                    // Titles over 150 characters are cut to 150.
                     if (title.Length > 150)
                     {
-                        title = title.Substring(0, 149);
+                        title = title.Substring(0, 150);
                     }
                     int itemNr = 0;
 
@@ -348,6 +348,8 @@ namespace Fennotor.Integration.KvalitetsKontroll
             catch (Exception e)
             {
                 OnMessage("KK - KKSyncDeviationsHandler - ProcessDeviations \n" + e.Message);
+                SHS = SyncHandlerStatus.Failed;
+                StatusDescription = e.ToString();
             }
         }
 

@@ -88,7 +88,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                 ProcessEachProject(_SyncManager);
 
                 // Return the result
-                return new SyncRegisterResult() { Status = SHS, StatusDescription = StatusDescription, RecordResults = rslt, LastChange = BiggestDT };
+                return new SyncRegisterResult() { Status = SHS, StatusDescription = StatusDescription, RecordResults = SyncResults, LastChange = BiggestDT };
             }
             catch (Exception exc)
             {
@@ -156,12 +156,11 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     SHS = SyncHandlerStatus.Error;
                     StatusDescription = exp.ToString();
                     srr.Status = SyncHandlerStatus.Error;
-                    // Projects after this one are neither sent nor marked, and the failing
-                    // project's result is never added.
+                    // Projects after this one are neither sent nor marked.
+                    SyncResults.Add(srr);
                     return; // Stop processing the remaining projects
                 }
 
-                // Only reached on success, so SyncResults lists only projects that did not fail.
                 SyncResults.Add(srr);   // Registrer resultat
             }
         }

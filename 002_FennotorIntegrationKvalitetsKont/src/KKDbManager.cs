@@ -304,7 +304,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                 // Keeps only the first line of the title, so text after a CR or LF is dropped.
                 title = title.Split('\r', '\n').FirstOrDefault();
                 // Caps the stored title length. A title of exactly 150 characters is kept as is.
-                if (title.Length > 150) title = title.Substring(0, 149);
+                if (title.Length > 150) title = title.Substring(0, 150);
                 var iclosed = devclosed ? 1 : 0;
                 const string sql = "UPDATE t..KvalitetsKontrollDeviations SET DeviationTitle = @2, Closed=@3, ClosedDate=@4, DeviationNumber=@5 WHERE DeviationRef = @1";
                 Connection.Execute(sql, devId, title, iclosed, devcloseddate, deviationnr);
@@ -471,7 +471,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     : devRef.avvikTittel;
 
                 tittel = tittel.Split('\r', '\n').FirstOrDefault();
-                if (tittel.Length > 150) tittel = tittel.Substring(0, 149);
+                if (tittel.Length > 150) tittel = tittel.Substring(0, 150);
                 // Only closed deviations try to store a close date. If LukketDato does not parse
                 // as yyyyMMddHHmmss, or this insert throws, execution falls through to the plain
                 // insert below. That stores the deviation as not closed.

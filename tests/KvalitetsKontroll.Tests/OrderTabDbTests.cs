@@ -102,7 +102,7 @@ namespace KvalitetsKontroll.Tests
             Assert.Equal(42, deviation.DeviationNumber);
 
             db.UpdateDeviatonTitle(1, new string('x', 151), false, new DateTime(2026, 4, 1), 42);
-            Assert.Equal(149, db.GetDeviations().Single().DeviationTitle.Length);
+            Assert.Equal(150, db.GetDeviations().Single().DeviationTitle.Length);
 
             deviation.Order = 12;
             deviation.Customer = 13;

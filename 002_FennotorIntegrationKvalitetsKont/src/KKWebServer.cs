@@ -25,8 +25,9 @@ namespace Fennotor.Integration.KvalitetsKontroll
             }
             catch (Exception exp)
             {
-                // A failure here leaves Service null, so the first call through it will throw.
+                // Thrown on, so the caller fails with the cause instead of a null Service.
                 MessageBox.Show("KK - KKWebServer - KKWebServer \n" + exp.Message);
+                throw;
             }
         }
     }

@@ -23,9 +23,9 @@ namespace Fennotor.Integration.KvalitetsKontroll.OrderTab
 				}
 
 				DateTime v;
-				// Any value whose text parses as a date is accepted; text that does not parse
-				// falls through to the placeholder.
-				if (DateTime.TryParse(value.ToString(), out v))
+				// Any value whose text parses as a date is accepted; a null value or text that
+				// does not parse falls through to the placeholder.
+				if (value != null && DateTime.TryParse(value.ToString(), out v))
 				{
 					if (v != DateTime.MinValue)
 					{
@@ -56,9 +56,9 @@ namespace Fennotor.Integration.KvalitetsKontroll.OrderTab
 					return DateTime.MinValue;
 				}
 
-				// The placeholder maps back to DateTime.MinValue, which Convert shows as the
-				// placeholder again.
-				if (value.ToString() == "--/--/----")
+				// The placeholder and a null value map back to DateTime.MinValue, which Convert
+				// shows as the placeholder again.
+				if (value == null || value.ToString() == "--/--/----")
 				{
 					return DateTime.MinValue;
 				}

@@ -38,7 +38,7 @@ namespace NorviTro
         /// Resolves dependencies from this assembly's folder, since a COM host probes its own
         /// directory instead; returning null lets resolution fail normally.
         /// </summary>
-        private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             string assemblyFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), new AssemblyName(args.Name).Name + ".dll");
             try
@@ -143,6 +143,8 @@ namespace NorviTro
                 if (Connection == null)
                     return IntPtr.Zero;
 
+                if (Window != null)
+                    Window.Close();
                 Window = new KKOrderTabView(Connection);
                 // The small size and top-left alignment are only initial values; the host sizes
                 // the window after embedding it by handle.

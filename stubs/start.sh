@@ -30,7 +30,7 @@ if [ -n "${fresh:-}" ]; then
   psql -q -h localhost -p "$pgport" -U postgres -v ON_ERROR_STOP=1 -c "CREATE DATABASE kk"
   psql -q -h localhost -p "$pgport" -U postgres -d kk -v ON_ERROR_STOP=1 -f "$here/erp.sql"
   PGOPTIONS="-c search_path=t,public" psql -q -h localhost -p "$pgport" -U postgres -d kk -v ON_ERROR_STOP=1 \
-    -f "$here/../002_FennotorIntegrationKvalitetsKont/sql/KvalitetsKontroll.sql"
+    -f "$here/../Fennotor.Integration.KvalitetsKontroll/sql/KvalitetsKontroll.sql"
 fi
 
 if [ ! -f "$run/cert.pem" ]; then

@@ -26,7 +26,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
         
         public override int Type
         {
-            get { return 3; }
+            get { return (int)RegistryTypes.SyncDeviations; }
         }
 
         public KKSyncDeviationsHandler(ISyncManager syncManager) : base(syncManager)

@@ -21,7 +21,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
         
         public override int Type
         {
-            get { return 2; }
+            get { return (int)RegistryTypes.SyncEmployees; }
         }
 
         public KKSyncEmployeeHandler(ISyncManager syncManager) : base(syncManager)

@@ -1,7 +1,7 @@
 namespace Fennotor.Integration.KvalitetsKontroll
 {
     /// <summary>
-    /// The handler returns SyncProjects as its Type, so these values must stay stable.
+    /// The handlers return these as their Type, so these values must stay stable.
     /// </summary>
     public enum RegistryTypes : int
     {

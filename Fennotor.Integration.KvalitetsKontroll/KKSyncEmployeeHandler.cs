@@ -202,7 +202,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     count++;
                 }
             }
-            return (count > 1) ? true : false;
+            return count > 1;
         }
     }
 }

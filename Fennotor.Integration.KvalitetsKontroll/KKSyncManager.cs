@@ -82,7 +82,6 @@ namespace Fennotor.Integration.KvalitetsKontroll
                 using (XmlTextWriter xmlWriter = new XmlTextWriter(memStr, Encoding.UTF8) { Formatting = Formatting.Indented })
                 {
                     xmlSer.Serialize(xmlWriter, item);
-                    memStr = (MemoryStream)xmlWriter.BaseStream;
                     string xmlString = new UTF8Encoding().GetString(memStr.ToArray());
 
                     memStr.Dispose();

@@ -457,39 +457,39 @@ namespace Fennotor.Integration.KvalitetsKontroll
         /// Lagrer avvik i t..KvalitetsKontrollDeviations
         /// </summary>
         /// <param name="projectRef">Int for prosjekt (dim1)</param>
-        /// <param name="devRef">Avviket i model</param>
+        /// <param name="deviation">Avviket i model</param>
         /// <returns></returns>
-        public bool InsertDeviation(int projectRef, DeviationModel devRef)
+        public bool InsertDeviation(int projectRef, DeviationModel deviation)
         {
             try
             {
-                var lukket = devRef.Lukket ? 1 : 0;
+                var lukket = deviation.Lukket ? 1 : 0;
                 // Blank titles get a placeholder. A null avvikTittel throws here and the insert is
                 // reported as failed.
-                var tittel = (devRef.avvikTittel.Trim() == string.Empty)
+                var tittel = (deviation.avvikTittel.Trim() == string.Empty)
                     ? "Ingen tittel angitt"
-                    : devRef.avvikTittel;
+                    : deviation.avvikTittel;
 
                 tittel = tittel.Split('\r', '\n').FirstOrDefault();
                 if (tittel.Length > 150) tittel = tittel.Substring(0, 150);
                 // Only closed deviations try to store a close date. If LukketDato does not parse
                 // as yyyyMMddHHmmss, or this insert throws, execution falls through to the plain
                 // insert below. That stores the deviation as not closed.
-                if (devRef.Lukket)
+                if (deviation.Lukket)
                 {
                     try
                     {
                         const string dateFormat = "yyyyMMddHHmmss";
-                        var lukketdato = DateTime.ParseExact(devRef.LukketDato, dateFormat, null);
+                        var lukketdato = DateTime.ParseExact(deviation.LukketDato, dateFormat, null);
                         Connection.Execute("INSERT INTO t..KvalitetsKontrollDeviations " +
                                            "(ProjectRef, OrderRef, CustomerRef, DeviationRef," +
                                            " DeviationTitle, TrackingID, Status, DeviationNumber, RegistrationDate, Closed, ClosedDate) " +
                                            "VALUES (@1,0,0,@2,@3,0,0,@4,@5,@6,@7)",
                             projectRef,
-                            devRef.AvvikId,
+                            deviation.AvvikId,
                             tittel,
-                            devRef.AvviksNr,
-                            devRef.RegistrertDato,
+                            deviation.AvviksNr,
+                            deviation.RegistrertDato,
                             lukket,
                             lukketdato);
                         return true;
@@ -505,15 +505,15 @@ namespace Fennotor.Integration.KvalitetsKontroll
                                    " DeviationTitle, TrackingID, Status, DeviationNumber, RegistrationDate, closed) " +
                                    "VALUES (@1,0,0,@2,@3,0,0,@4,@5,0)",
                     projectRef,
-                    devRef.AvvikId,
+                    deviation.AvvikId,
                     tittel,
-                    devRef.AvviksNr,
-                    devRef.RegistrertDato);
+                    deviation.AvviksNr,
+                    deviation.RegistrertDato);
                 return true;
             }
             catch (Exception e)
             {
-                OnError("KK - KKDbManager - InsertDeviation \n project " + projectRef + " = " + devRef.ExtId + ", deviation " + devRef.AvviksNr + e.Message);
+                OnError("KK - KKDbManager - InsertDeviation \n project " + projectRef + " = " + deviation.ExtId + ", deviation " + deviation.AvviksNr + e.Message);
             }
 
             return false;

@@ -126,7 +126,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
                     {
                         OnMessage("Processing employee " + ID + "...");
 
-                        Ansatt j = new Ansatt();
+                        Ansatt employee = new Ansatt();
 
                         string fullName = sqlLookUps["Name"].ToString().Trim();
                         string firstName, lastName;
@@ -149,23 +149,23 @@ namespace Fennotor.Integration.KvalitetsKontroll
                         {
                             firstName = fullName;
                         }
-                        j.firstName = firstName;
-                        j.lastName = lastName;
-                        j.address = sqlLookUps["Address"].ToString().Trim();
-                        j.zipcode = sqlLookUps["Postal_code"].ToString().Trim();
-                        j.city = sqlLookUps["City"].ToString().Trim();
-                        j.email = sqlLookUps["email"].ToString().Trim();
-                        j.phoneNo = sqlLookUps["phoneNo"].ToString().Trim();
-                        j.mobileNo = sqlLookUps["mobileNo"].ToString().Trim();
-                        j.extId = sqlLookUps["extId"].ToString().Trim();
+                        employee.firstName = firstName;
+                        employee.lastName = lastName;
+                        employee.address = sqlLookUps["Address"].ToString().Trim();
+                        employee.zipcode = sqlLookUps["Postal_code"].ToString().Trim();
+                        employee.city = sqlLookUps["City"].ToString().Trim();
+                        employee.email = sqlLookUps["email"].ToString().Trim();
+                        employee.phoneNo = sqlLookUps["phoneNo"].ToString().Trim();
+                        employee.mobileNo = sqlLookUps["mobileNo"].ToString().Trim();
+                        employee.extId = sqlLookUps["extId"].ToString().Trim();
 
-                        string serializedJob = sm.SerializeObjectToXML(j);
-                        string responseMessage = ServiceRef.Service.UpdateEmployee(sm.InfoSync.UserName, sm.InfoSync.Password, serializedJob);
+                        string serializedEmployee = sm.SerializeObjectToXML(employee);
+                        string responseMessage = ServiceRef.Service.UpdateEmployee(sm.InfoSync.UserName, sm.InfoSync.Password, serializedEmployee);
                         // The service reports failure in the response text; any occurrence of
                         // "False" counts as a failure.
                         if (responseMessage.Contains("False"))
                         {
-                            throw new Exception("Employee " + j.extId + " was not synced : " + responseMessage);
+                            throw new Exception("Employee " + employee.extId + " was not synced : " + responseMessage);
                         }
 
                         // The high-water mark advances only after a successful upload.

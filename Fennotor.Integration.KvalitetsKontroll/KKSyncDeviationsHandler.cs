@@ -312,8 +312,7 @@ namespace Fennotor.Integration.KvalitetsKontroll
 
                     // Progress counts only accepted deviations, so the final count can stay below
                     // the total.
-                    SyncProgressEventArgs p = new SyncProgressEventArgs(new SyncProgress(0, 0, ++rec, newDeviations.Length, deviation.ExtId));
-                    OnProgress(p);
+                    OnProgress(new SyncProgressEventArgs(new SyncProgress(0, 0, ++rec, newDeviations.Length, deviation.ExtId)));
                     SyncRecordResult result = new SyncRecordResult();
                     result.Status = SyncHandlerStatus.Ok;
                     try
